@@ -1,0 +1,16 @@
+using System.Timers;
+using System.Windows;
+
+namespace RALRANO
+{
+    /// <summary>
+    ///     Interaction logic for MainWindow.xaml
+    /// </summary>
+    public partial class MainWindow : Window
+    {
+        public MainWindow()
+        {
+            InitializeComponent();
+        }
+    }
+}
