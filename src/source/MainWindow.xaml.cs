@@ -11,6 +11,7 @@ namespace RALRANO
         public MainWindow()
         {
             InitializeComponent();
+            DataContext = new ViewModel.MainViewModel();
         }
     }
 }
