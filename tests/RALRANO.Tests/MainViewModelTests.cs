@@ -52,15 +52,16 @@ namespace RALRANO.Tests
         [Fact]
         public void TrainsAdvanceRoundTheLoop()
         {
-            var states = Start(new MainViewModel(), 1000, 500);
+            var states = Start(new MainViewModel(), 1000, 800);
 
             var tick = Next(states, "SecondTrainTop");
             var next = Next(states, "SecondTrainTop");
 
             Assert.InRange(tick.FirstPosition, 1020 - 1005, 1029 - 1005);
-            Assert.InRange(tick.SecondPosition, 520, 529);
             Assert.InRange(next.FirstPosition - tick.FirstPosition, 20, 29);
-            Assert.InRange(next.SecondPosition - tick.SecondPosition, 20, 29);
+            // The second train follows: each brake lowers the speed that it kept from the tick before.
+            Assert.InRange(tick.SecondPosition - 800 + tick.SecondBreak, 20, 29);
+            Assert.Equal(tick.SecondPosition - 800 - next.SecondBreak, next.SecondPosition - tick.SecondPosition);
             foreach (var state in new[] { tick, next })
             {
                 AssertOnLoop(state.FirstPosition, state.FirstLeft, state.FirstTop);

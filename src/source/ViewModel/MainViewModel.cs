@@ -304,7 +304,8 @@ namespace RALRANO.ViewModel
 
         private void RecalculateFirstTrainPosition()
         {
-            FirstTrainVelocity = _rand.Next(10) + DefaultVelocity;
+            if (FirstTrainBreak == 0)
+                FirstTrainVelocity = _rand.Next(10) + DefaultVelocity;
             if (FirstTrainVelocity < 0)
             {
                 FirstTrainVelocity = 0;
@@ -318,7 +319,8 @@ namespace RALRANO.ViewModel
 
         private void RecalculateSecondTrainPosition()
         {
-            SecondTrainVelocity = _rand.Next(10) + DefaultVelocity;
+            if (SecondTrainBreak == 0)
+                SecondTrainVelocity = _rand.Next(10) + DefaultVelocity;
             if (SecondTrainVelocity < 0)
             {
                 SecondTrainVelocity = 0;
