@@ -15,7 +15,7 @@ namespace RALRANO.ViewModel
         private const int CenterX = 200;
         private const int CenterY = 200;
 
-        private const double LoopLength = 1005.3096491487338;
+        private const double LoopLength = 2 * Math.PI * Radius;
 
         private Random _rand;
         private Timer _timer;
