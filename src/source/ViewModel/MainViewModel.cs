@@ -141,14 +141,14 @@ namespace RALRANO.ViewModel
 
         public MainViewModel()
         {
-            Inititalize();
+            Initialize();
         }
 
         #endregion Constructors
 
         #region Private instance methods
 
-        private void Inititalize()
+        private void Initialize()
         {
             _firstTrainLeft = 40;
             _firstTrainTop = CenterX;
