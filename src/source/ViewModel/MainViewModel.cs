@@ -151,7 +151,7 @@ namespace RALRANO.ViewModel
         private void Initialize()
         {
             _firstTrainLeft = 40;
-            _firstTrainTop = CenterX;
+            _firstTrainTop = CenterY;
 
             _firstTrainCurrentPosition = Math.Round(LoopLength / 2);
 
@@ -313,7 +313,7 @@ namespace RALRANO.ViewModel
 
             FirstTrainPosition += Math.Round(_firstTrainVelocity);
             RecalculatePositionIfNeeded(ref _firstTrainCurrentPosition);
-            FirstTrainLeft = CenterY + (int)(Radius * Math.Cos(_firstTrainCurrentPosition / Radius));
+            FirstTrainLeft = CenterX + (int)(Radius * Math.Cos(_firstTrainCurrentPosition / Radius));
             FirstTrainTop = CenterY + (int)(Radius * Math.Sin(_firstTrainCurrentPosition / Radius));
         }
 
@@ -328,7 +328,7 @@ namespace RALRANO.ViewModel
 
             SecondTrainPosition += _secondTrainVelocity;
             RecalculatePositionIfNeeded(ref _secondTrainCurrentPosition);
-            SecondTrainLeft = CenterY + (int)(Radius * Math.Cos(_secondTrainCurrentPosition / Radius));
+            SecondTrainLeft = CenterX + (int)(Radius * Math.Cos(_secondTrainCurrentPosition / Radius));
             SecondTrainTop = CenterY + (int)(Radius * Math.Sin(_secondTrainCurrentPosition / Radius));
         }
 
